@@ -1,0 +1,346 @@
+// Stand-in for the game Valheim's own classes (assembly_valheim), which no registry serves: the
+// members that the plugin and the example use, with plain bodies that give the game's result on the
+// state they are handed, so that the plugin's patches have something to change. The world here is
+// flat ground at height 0; interiors (dungeons) sit above 3000.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+public class Character : MonoBehaviour
+{
+    private float m_health = 100f;
+
+    public void SetHealth(float health) => m_health = health;
+    public bool IsDead() => m_health <= 0f;
+}
+
+public class PieceTable { }
+
+public class Player : Character
+{
+    public static Player m_localPlayer;
+    public float m_maxPlaceDistance = 8f;
+
+    private PieceTable m_buildPieces;
+    private GameObject m_placementGhost;
+    private PlacementStatus m_placementStatus;
+    private Piece m_hoveringPiece;
+
+    private enum PlacementStatus { Valid, Invalid, BlockedbyPlayer, NoBuildZone, MoreSpace, ExtensionMissingStation, NotInDungeon }
+
+    /// <summary>The hammer, hoe or cultivator's pieces while one is out, else null.</summary>
+    public void SetPlaceMode(PieceTable buildPieces) => m_buildPieces = buildPieces;
+    public bool InPlaceMode() => m_buildPieces != null;
+    public Piece GetHoveringPiece() => InPlaceMode() ? m_hoveringPiece : null;
+    public void Message(MessageHud.MessageType type, string msg) => Console.WriteLine($"[{type}] {msg}");
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private bool TakeInput() => !IsDead();
+
+    private void Update()
+    {
+        if (InPlaceMode()) { UpdatePlacementGhost(false); }
+    }
+
+    // Each later check overwrites an earlier one; only Valid places.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void UpdatePlacementGhost(bool flashGuardStone)
+    {
+        if (m_placementGhost == null) { return; }
+        Piece piece = m_placementGhost.GetComponent<Piece>();
+        Vector3 position = m_placementGhost.transform.position;
+        m_placementStatus = PlacementStatus.Valid;
+        StationExtension extension = m_placementGhost.GetComponent<StationExtension>();
+        if (extension != null)
+        {
+            MethodInfo findClosest = typeof(StationExtension).GetMethod("FindClosestStationInRange", BindingFlags.Instance | BindingFlags.NonPublic);
+            if (findClosest.Invoke(extension, new object[] { position }) == null) { m_placementStatus = PlacementStatus.ExtensionMissingStation; }
+            if (extension.OtherExtensionInRange(piece.m_spaceRequirement)) { m_placementStatus = PlacementStatus.MoreSpace; }
+        }
+        if (!piece.m_allowedInDungeons && position.y > 3000f) { m_placementStatus = PlacementStatus.NotInDungeon; }
+        if (Location.IsInsideNoBuildLocation(position)) { m_placementStatus = PlacementStatus.NoBuildZone; }
+        if (CheckPlacementGhostVSPlayers()) { m_placementStatus = PlacementStatus.BlockedbyPlayer; }
+        if (piece.m_noClipping && TestGhostClipping(m_placementGhost, 0.2f)) { m_placementStatus = PlacementStatus.Invalid; }
+    }
+
+    // The local player is the only character in this world.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private bool CheckPlacementGhostVSPlayers() => Vector3.Distance(m_localPlayer.transform.position, m_placementGhost.transform.position) < 1f;
+
+    // Nothing but the ground stands in this world, so a ghost sinks as deep as it is below 0.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private bool TestGhostClipping(GameObject ghost, float maxPenetration) => -ghost.transform.position.y > maxPenetration;
+}
+
+public class PlayerController : MonoBehaviour
+{
+    public static float m_mouseSens = 1f;
+    public static bool m_invertMouse;
+
+    private Player m_character;
+
+    private void Awake() => m_character = GetComponent<Player>();
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private bool TakeInput() => !m_character.IsDead();
+
+    // The character turns with the mouse and walks forward at 4 m/s.
+    private void Update()
+    {
+        if (!TakeInput()) { return; }
+        Transform t = m_character.transform;
+        t.rotation = Quaternion.Euler(0f, t.eulerAngles.y + ZInput.GetMouseDelta().x * m_mouseSens, 0f);
+        if (ZInput.GetButton("Forward")) { t.position += t.rotation * Vector3.forward * (4f * Time.deltaTime); }
+    }
+}
+
+public class GameCamera : MonoBehaviour
+{
+    public static GameCamera instance;
+
+    private void Awake() => instance = this;
+    private void LateUpdate() => UpdateCamera(Time.deltaTime);
+
+    // Behind and above the local player, looking the way the player faces.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void UpdateCamera(float dt)
+    {
+        Player player = Player.m_localPlayer;
+        if (player == null) { return; }
+        Quaternion rot = player.transform.rotation;
+        transform.SetPositionAndRotation(player.transform.position + rot * new Vector3(0f, 2f, -4f), rot);
+    }
+}
+
+public class MessageHud : MonoBehaviour
+{
+    public enum MessageType { TopLeft = 1, Center = 2 }
+}
+
+public class Hud : MonoBehaviour
+{
+    public static Hud instance;
+    public GameObject m_pieceSelectionWindow;
+    public RectTransform m_pieceHealthRoot;
+
+    private void Awake()
+    {
+        instance = this;
+        m_pieceSelectionWindow = new GameObject("PieceSelection");
+        m_pieceSelectionWindow.SetActive(false);
+        // Just below the crosshair.
+        m_pieceHealthRoot = new GameObject("PieceHealth").AddComponent<RectTransform>();
+        m_pieceHealthRoot.position = new Vector3(960f, 480f, 0f);
+    }
+
+    public static bool IsPieceSelectionVisible() => instance != null && instance.m_pieceSelectionWindow.activeSelf;
+
+    // The health bar shows while the hammer aims at a piece that can break.
+    private void Update()
+    {
+        Piece piece = Player.m_localPlayer == null ? null : Player.m_localPlayer.GetHoveringPiece();
+        m_pieceHealthRoot.gameObject.SetActive(piece != null && piece.GetComponent<WearNTear>() != null);
+    }
+}
+
+public static class ZInput
+{
+    public static bool GetButton(string name) => Host.Held.Contains(name);
+    public static bool GetKey(KeyCode key, bool logWarning = true) => Input.GetKey(key);
+    public static Vector2 GetMouseDelta() => Host.MouseDelta;
+}
+
+public class Piece : MonoBehaviour
+{
+    public float m_blockRadius;
+    public bool m_allowedInDungeons;
+    public bool m_noClipping;
+    public float m_spaceRequirement;
+    public CraftingStation m_craftingStation;
+}
+
+public class TerrainOp : MonoBehaviour
+{
+    public Settings m_settings = new Settings();
+
+    public class Settings
+    {
+        public bool m_raise;
+        public float m_raiseRadius = 1f;
+        public float m_raisePower;
+        public float m_raiseDelta;
+    }
+}
+
+public class TerrainComp : MonoBehaviour
+{
+    private static TerrainComp s_world;
+
+    // How far each vertex (by whole meters x and z) stands from the ground's original height.
+    private readonly Dictionary<(int, int), float> m_levelDelta = new Dictionary<(int, int), float>();
+
+    // One terrain covers this whole world.
+    public static TerrainComp FindTerrainCompiler(Vector3 pos)
+    {
+        if (s_world == null) { s_world = new GameObject("Terrain").AddComponent<TerrainComp>(); }
+        return s_world;
+    }
+
+    public void DoOperation(Vector3 pos, TerrainOp.Settings modifier)
+    {
+        if (modifier.m_raise) { RaiseTerrain(pos, modifier.m_raiseRadius, modifier.m_raiseDelta, false, modifier.m_raisePower); }
+    }
+
+    // Only the vertex under worldPos changes here, kept within 8 m of its original height.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void RaiseTerrain(Vector3 worldPos, float radius, float delta, bool square, float power)
+    {
+        var vertex = ((int)Math.Round(worldPos.x), (int)Math.Round(worldPos.z));
+        m_levelDelta.TryGetValue(vertex, out float level);
+        m_levelDelta[vertex] = Mathf.Clamp(level + delta, -8f, 8f);
+    }
+}
+
+public class Attack
+{
+    // The pickaxe's dig, where it hit the ground: nothing inside a no-build location.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static GameObject SpawnOnHitTerrain(Vector3 hitPoint, GameObject prefab)
+    {
+        if (Location.IsInsideNoBuildLocation(hitPoint)) { return null; }
+        GameObject spawned = new GameObject(prefab.name);
+        spawned.transform.position = hitPoint;
+        TerrainOp op = prefab.GetComponent<TerrainOp>();
+        if (op != null) { TerrainComp.FindTerrainCompiler(hitPoint).DoOperation(hitPoint, op.m_settings); }
+        return spawned;
+    }
+}
+
+public class Location : MonoBehaviour
+{
+    public bool m_noBuild = true;
+    public float m_exteriorRadius = 20f;
+
+    private static readonly List<Location> m_allLocations = new List<Location>();
+
+    private void Awake() => m_allLocations.Add(this);
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static bool IsInsideNoBuildLocation(Vector3 point)
+    {
+        foreach (Location location in m_allLocations)
+        {
+            if (location.m_noBuild && Vector3.Distance(location.transform.position, point) < location.m_exteriorRadius) { return true; }
+        }
+        return false;
+    }
+}
+
+public class WearNTear : MonoBehaviour
+{
+    public enum MaterialType { Wood, Stone, Iron, HardWood, Marble, Ancient, BlackMarble, Ice, Timberwood }
+
+    public MaterialType m_materialType;
+
+    // A piece standing alone on the ground: support falls with its height.
+    public float GetSupport()
+    {
+        GetMaterialProperties(out float maxSupport, out _, out _, out float verticalLoss);
+        return Math.Max(0f, maxSupport * (1f - verticalLoss * transform.position.y));
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void GetMaterialProperties(out float maxSupport, out float minSupport, out float horizontalLoss, out float verticalLoss)
+    {
+        switch (m_materialType)
+        {
+            case MaterialType.Stone: maxSupport = 1000f; minSupport = 100f; horizontalLoss = 1f; verticalLoss = 0.125f; break;
+            case MaterialType.Iron: maxSupport = 1500f; minSupport = 20f; horizontalLoss = 1f / 13f; verticalLoss = 1f / 13f; break;
+            case MaterialType.HardWood: maxSupport = 140f; minSupport = 10f; horizontalLoss = 1f / 6f; verticalLoss = 0.1f; break;
+            case MaterialType.Marble: maxSupport = 1500f; minSupport = 100f; horizontalLoss = 0.5f; verticalLoss = 1f / 7f; break;
+            case MaterialType.BlackMarble: maxSupport = 2000f; minSupport = 100f; horizontalLoss = 0.3f; verticalLoss = 0.1f; break;
+            case MaterialType.Ancient: maxSupport = 5000f; minSupport = 50f; horizontalLoss = 0.25f; verticalLoss = 0.1f; break;
+            case MaterialType.Ice: maxSupport = 500f; minSupport = 10f; horizontalLoss = 0.5f; verticalLoss = 0.25f; break;
+            case MaterialType.Timberwood: maxSupport = 200f; minSupport = 10f; horizontalLoss = 0.15f; verticalLoss = 0.1f; break;
+            default: maxSupport = 100f; minSupport = 10f; horizontalLoss = 0.2f; verticalLoss = 0.125f; break;
+        }
+    }
+}
+
+public class StationExtension : MonoBehaviour
+{
+    public CraftingStation m_craftingStation;
+    public float m_maxStationDistance = 5f;
+
+    private static readonly List<StationExtension> m_allExtensions = new List<StationExtension>();
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void Awake() => m_allExtensions.Add(this);
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private CraftingStation FindClosestStationInRange(Vector3 point)
+    {
+        var stations = new List<CraftingStation>();
+        CraftingStation.FindStationsInRange(m_craftingStation.m_name, point, m_maxStationDistance, stations);
+        stations.Sort((a, b) => Vector3.Distance(a.transform.position, point).CompareTo(Vector3.Distance(b.transform.position, point)));
+        return stations.Count > 0 ? stations[0] : null;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private List<CraftingStation> FindStationsInRange(Vector3 center)
+    {
+        var stations = new List<CraftingStation>();
+        CraftingStation.FindStationsInRange(m_craftingStation.m_name, center, m_maxStationDistance, stations);
+        return stations;
+    }
+
+    // Each extension of that station that is within its own reach of pos.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static void FindExtensions(CraftingStation station, Vector3 pos, List<StationExtension> extensions)
+    {
+        foreach (StationExtension e in m_allExtensions)
+        {
+            if (e.m_craftingStation.m_name == station.m_name && Vector3.Distance(e.transform.position, pos) < e.m_maxStationDistance) { extensions.Add(e); }
+        }
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public bool OtherExtensionInRange(float radius)
+    {
+        foreach (StationExtension e in m_allExtensions)
+        {
+            if (e != this && Vector3.Distance(e.transform.position, transform.position) < radius) { return true; }
+        }
+        return false;
+    }
+}
+
+public class CraftingStation : MonoBehaviour
+{
+    public string m_name = "";
+    public float m_rangeBuild = 20f;
+
+    private static readonly List<CraftingStation> m_allStations = new List<CraftingStation>();
+
+    private void Awake() => m_allStations.Add(this);
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static CraftingStation HaveBuildStationInRange(string name, Vector3 point)
+    {
+        foreach (CraftingStation station in m_allStations)
+        {
+            if (station.m_name == name && Vector3.Distance(station.transform.position, point) < station.m_rangeBuild) { return station; }
+        }
+        return null;
+    }
+
+    public static void FindStationsInRange(string name, Vector3 point, float range, List<CraftingStation> stations)
+    {
+        foreach (CraftingStation station in m_allStations)
+        {
+            if (station.m_name == name && Vector3.Distance(station.transform.position, point) < range) { stations.Add(station); }
+        }
+    }
+}
