@@ -7,6 +7,7 @@ namespace FreeCamBuildAndTerrainTweaks
     internal static class StationUpgrades
     {
         private const float VanillaRange = 5f;
+        private const float VanillaBuildRange = 20f;
 
         /// <summary>
         /// For example, an UpgradeRange of 10 gives 2, so an upgrade with a 5 m vanilla range
@@ -17,6 +18,11 @@ namespace FreeCamBuildAndTerrainTweaks
         private static List<StationExtension> AllExtensions()
         {
             return Traverse.Create(typeof(StationExtension)).Field("m_allExtensions").GetValue<List<StationExtension>>();
+        }
+
+        private static List<CraftingStation> AllStations()
+        {
+            return Traverse.Create(typeof(CraftingStation)).Field("m_allStations").GetValue<List<CraftingStation>>();
         }
 
         // The distance is scaled for the duration of the call and restored afterwards, so the stored
@@ -83,6 +89,36 @@ namespace FreeCamBuildAndTerrainTweaks
                 for (int i = 0; i < all.Count && i < __state.Length; i++)
                 {
                     all[i].m_maxStationDistance = __state[i];
+                }
+            }
+        }
+
+        [HarmonyPatch(typeof(CraftingStation), "HaveBuildStationInRange")]
+        private static class HaveBuildStationInRange_Patch
+        {
+            /// <summary>
+            /// Every station is scaled by StationRange / 20, so one with a shorter vanilla range
+            /// keeps its proportion. The values are saved by list index.
+            /// </summary>
+            private static void Prefix(out float[] __state)
+            {
+                List<CraftingStation> all = AllStations();
+                __state = new float[all.Count];
+                float scale = Sync.Get(Plugin.StationRange) / VanillaBuildRange;
+                for (int i = 0; i < all.Count; i++)
+                {
+                    __state[i] = all[i].m_rangeBuild;
+                    all[i].m_rangeBuild = __state[i] * scale;
+                }
+            }
+
+            private static void Finalizer(float[] __state)
+            {
+                if (__state == null) { return; }
+                List<CraftingStation> all = AllStations();
+                for (int i = 0; i < all.Count && i < __state.Length; i++)
+                {
+                    all[i].m_rangeBuild = __state[i];
                 }
             }
         }

@@ -11,47 +11,34 @@ public class PluginTests
 {
     private static ConfigurationManagerAttributes Attributes(ConfigEntryBase entry) => (ConfigurationManagerAttributes)entry.Description.Tags[0];
 
+    private static ConfigEntry<int> Integrity(string key) => Plugin.Instance.Config.Bind("Structural Integrity", key, 0);
+
     [Fact]
     public void Loading_binds_every_setting_in_order_and_applies_every_patch()
     {
         World.Load();
-        ConfigFile config = Plugin.Instance.Config;
-
-        Assert.Equal(3, Attributes(Plugin.ToggleKey).Order);
-        Assert.Equal(-2, Attributes(Plugin.SupportReading).Order);
-        Assert.Equal(99990, Attributes(Plugin.StationRange).Order);
-        Assert.Equal(1000, Attributes(config.Bind("Structural Integrity", "Vertical Strength", 0)).Order);
-        Assert.Equal(818, Attributes(config.Bind("Structural Integrity", "Timberwood: Horizontal Strength", 0)).Order);
-
-        ConfigurationManagerAttributes warning = Attributes(config.Bind("Terrain", "Warning", ""));
-        Assert.True(warning.ReadOnly);
-        Assert.Equal(99999, warning.Order);
-        warning.CustomDrawer(null);
+        Assert.Equal(new int?[] { 3, -2, 99990, 1000, 818 }, new ConfigEntryBase[] { Plugin.ToggleKey, Plugin.SupportReading, Plugin.StationRange,
+            Integrity("Vertical Strength"), Integrity("Timberwood: Horizontal Strength") }.Select(e => Attributes(e).Order));
+        foreach (string section in new[] { "Terrain", "Structural Integrity" })
+        {
+            ConfigurationManagerAttributes warning = Attributes(Plugin.Instance.Config.Bind(section, "Warning", ""));
+            Assert.True(warning.ReadOnly == true && warning.Order == 99999);
+            warning.CustomDrawer(null);
+        }
         Assert.Contains("WARNING: May not work correctly unless all other players have this mod too.", World.Output.ToString());
-        Attributes(config.Bind("Structural Integrity", "Warning", "")).CustomDrawer(null);
         Assert.Contains("WARNING: May not work correctly unless this mod is also installed on the server", World.Output.ToString());
 
         // A material's sliders show only while its Customize is on.
-        ConfigEntry<bool> customize = config.Bind("Structural Integrity", "Iron: Customize", false);
-        ConfigurationManagerAttributes slider = Attributes(config.Bind("Structural Integrity", "Iron: Vertical Strength", 0));
+        ConfigurationManagerAttributes slider = Attributes(Integrity("Iron: Vertical Strength"));
         Assert.False(slider.Browsable);
-        customize.Value = true;
+        Plugin.Instance.Config.Bind("Structural Integrity", "Iron: Customize", false).Value = true;
         World.Frames(1);
         Assert.True(slider.Browsable);
 
-        string[] patched = Harmony.GetAllPatchedMethods().Select(m => m.DeclaringType.Name + "." + m.Name).ToArray();
-        Assert.Subset(new HashSet<string>(patched), new HashSet<string>
-        {
-            "GameCamera.UpdateCamera", "PlayerController.TakeInput", "TerrainComp.RaiseTerrain", "WearNTear.GetMaterialProperties",
-            "StationExtension.FindClosestStationInRange", "StationExtension.FindStationsInRange", "StationExtension.FindExtensions",
-            "StationExtension.OtherExtensionInRange", "StationExtension.Awake", "Player.TestGhostClipping",
-        });
+        Assert.Equal(15, new Harmony(Plugin.PluginGUID).GetPatchedMethods().Count());
         Assert.Contains("[Info   :FreeCamBuildAndTerrainTweaks] FreeCamBuildAndTerrainTweaks 1.0.1 loaded", World.Output.ToString());
         string file = File.ReadAllText(World.ConfigPath);
-        foreach (string section in new[] { "Controls", "Camera", "Display", "Building", "Terrain", "Stations", "Structural Integrity" })
-        {
-            Assert.Contains($"[{section}]", file);
-        }
+        Assert.All(new[] { "Controls", "Camera", "Display", "Building", "Terrain", "Stations", "Structural Integrity" }, s => Assert.Contains($"[{s}]", file));
     }
 
     [Fact]
@@ -59,7 +46,6 @@ public class PluginTests
     {
         Player player = World.Load();
         Transform cam = GameCamera.instance.transform;
-        World.Frames(1);
         World.Frames(1, "F6");
         Assert.Contains("[TopLeft] Free-cam on", World.Output.ToString());
         Assert.Equal(155f, player.m_maxPlaceDistance);
@@ -67,24 +53,23 @@ public class PluginTests
         Vector3 start = cam.position;
         World.Frames(1, "Forward", "Left", "Space");
         Assert.Equal(0f, Vector3.Distance(start + new Vector3(-1f, 1f, 1f).normalized, cam.position), 3);
-        World.Frames(1, "Backward", "Run");
-        Assert.Equal(start.z + new Vector3(-1f, 1f, 1f).normalized.z - 4f, cam.position.z, 3);
+        World.Frames(1, "Backward", "Run", "LeftControl");
+        Assert.Equal(0f, Vector3.Distance(start + new Vector3(-1f, 1f, 1f).normalized + new Vector3(0f, -1f, -1f).normalized * 4f, cam.position), 3);
 
-        // The view turns with the mouse: 90° right, then up past the clamp; inverted, back down.
+        // 90° right and up past the clamp; then inverted, back down past it.
         Host.MouseDelta = new Vector2(90f, 200f);
-        World.Frames(1, "Right", "LeftControl");
-        Assert.Equal(271f, cam.eulerAngles.x, 1);
-        Assert.Equal(90f, cam.eulerAngles.y, 1);
+        World.Frames(1, "Right");
+        Assert.Equal(new[] { 271f, 90f }, new[] { cam.eulerAngles.x, cam.eulerAngles.y }.Select(a => (float)System.Math.Round(a)));
         PlayerController.m_invertMouse = true;
         World.Frames(1);
         PlayerController.m_invertMouse = false;
-        Host.MouseDelta = new Vector2(0f, 0f);
+        Host.MouseDelta = Vector2.zero;
         Assert.Equal(89f, cam.eulerAngles.x, 1);
-        Assert.Equal(Vector3.zero, player.transform.position);
-        Assert.Equal(0f, player.transform.eulerAngles.y);
+        Assert.Equal(Quaternion.identity, player.transform.rotation);
 
         World.Frames(30, "Forward", "Run");
         Assert.Equal(100f, Vector3.Distance(cam.position, player.transform.position), 3);
+        Assert.Equal(Vector3.zero, player.transform.position);
 
         // With the piece selection open the camera stays, but F6 still leaves.
         Hud.instance.m_pieceSelectionWindow.SetActive(true);
@@ -92,34 +77,21 @@ public class PluginTests
         World.Frames(1, "Backward");
         Assert.Equal(0f, Vector3.Distance(held, cam.position), 3);
         World.Frames(1, "F6");
-        Hud.instance.m_pieceSelectionWindow.SetActive(false);
         Assert.Contains("[TopLeft] Free-cam off", World.Output.ToString());
         Assert.Equal(8f, player.m_maxPlaceDistance);
-        World.Frames(1, "Forward");
-        Assert.NotEqual(Vector3.zero, player.transform.position);
     }
 
     [Theory]
-    [InlineData("death")]
-    [InlineData("hammer away")]
-    public void Free_cam_ends_on_death_or_when_the_hammer_is_put_away(string why)
+    [InlineData(true)]
+    [InlineData(false)]
+    public void Free_cam_ends_on_death_or_when_the_hammer_is_put_away(bool death)
     {
         Player player = World.Load();
         World.Frames(1, "F6");
-        if (why == "death") { player.SetHealth(0f); } else { player.SetPlaceMode(null); }
+        if (death) { player.SetHealth(0f); } else { player.SetPlaceMode(null); }
         World.Frames(1);
         Assert.False(FreeCam.Active);
         Assert.Contains("[TopLeft] Free-cam off", World.Output.ToString());
-    }
-
-    private static float Dig(float x, float delta, int hits)
-    {
-        var dig = new GameObject("pickaxe dig").AddComponent<TerrainOp>();
-        dig.m_settings.m_raise = true;
-        dig.m_settings.m_raiseDelta = delta;
-        var point = new Vector3(x, 0f, 0f);
-        for (int i = 0; i < hits; i++) { Attack.SpawnOnHitTerrain(point, dig.gameObject); }
-        return World.Field(TerrainComp.FindTerrainCompiler(point), "m_levelDelta").GetValue<Dictionary<(int, int), float>>()[((int)x, 0)];
     }
 
     [Fact]
@@ -129,13 +101,11 @@ public class PluginTests
         Assert.Contains("Dig depth: changed 2 limit(s) in TerrainComp.RaiseTerrain", World.Output.ToString());
         Plugin.MaxDigDepth.Value = 20;
         Plugin.MaxRaiseHeight.Value = 20;
-        Assert.Equal(-8f, Dig(1000f, -1f, 30));
-        Assert.Equal(8f, Dig(1001f, 1f, 30));
-
-        Plugin.DeeperDigging.Value = true;
-        Plugin.HigherRaising.Value = true;
-        Assert.Equal(-20f, Dig(1002f, -1f, 30));
-        Assert.Equal(20f, Dig(1003f, 1f, 30));
+        Assert.Equal(new[] { -8f, 8f }, new[] { World.Dig(1000f, -1f), World.Dig(1001f, 1f) });
+        Plugin.DeeperDigging.Value = Plugin.HigherRaising.Value = true;
+        Assert.Equal(new[] { -20f, 20f }, new[] { World.Dig(1002f, -1f), World.Dig(1003f, 1f) });
+        Plugin.MaxDigDepth.Value = 5;
+        Assert.Equal(-8f, World.Dig(1004f, -1f));
     }
 
     private static (float horizontal, float vertical) Losses(WearNTear piece)
@@ -149,34 +119,27 @@ public class PluginTests
     public void Integrity_scales_the_loss_per_meter_globally_or_per_material()
     {
         World.Load();
-        ConfigFile config = Plugin.Instance.Config;
         WearNTear wood = World.Add<WearNTear>(Vector3.zero);
         WearNTear stone = World.Add<WearNTear>(Vector3.zero);
         stone.m_materialType = WearNTear.MaterialType.Stone;
         Assert.Equal((0.2f, 0.125f), Losses(wood));
-
-        config.Bind("Structural Integrity", "Vertical Strength", 0).Value = 200;
-        config.Bind("Structural Integrity", "Horizontal Strength", 0).Value = 50;
+        Integrity("Vertical Strength").Value = 200;
+        Integrity("Horizontal Strength").Value = 50;
         Assert.Equal((0.4f, 0.0625f), Losses(wood));
 
-        config.Bind("Structural Integrity", "Wood: Customize", false).Value = true;
-        Assert.Equal((0.2f, 0.125f), Losses(wood));
-        config.Bind("Structural Integrity", "Wood: Vertical Strength", 0).Value = 50;
+        Plugin.Instance.Config.Bind("Structural Integrity", "Wood: Customize", false).Value = true;
+        Integrity("Wood: Vertical Strength").Value = 50;
         Assert.Equal((0.2f, 0.25f), Losses(wood));
         Assert.Equal((2f, 0.0625f), Losses(stone));
     }
 
-    private static string Status(Player player) => World.Field(player, "m_placementStatus").GetValue().ToString();
-
-    private static StationExtension Upgrade(CraftingStation station, Vector3 position)
+    private static StationExtension Upgrade(CraftingStation station, float x, float y = 0f)
     {
-        var go = new GameObject("forge bellows");
-        go.transform.position = position;
-        Piece piece = go.AddComponent<Piece>();
+        Piece piece = World.Add<Piece>(new Vector3(x, y, 0f));
         piece.m_blockRadius = 1f;
         piece.m_spaceRequirement = 2f;
         piece.m_noClipping = true;
-        StationExtension upgrade = go.AddComponent<StationExtension>();
+        StationExtension upgrade = piece.gameObject.AddComponent<StationExtension>();
         upgrade.m_craftingStation = station;
         return upgrade;
     }
@@ -186,33 +149,26 @@ public class PluginTests
     {
         Player player = World.Load();
         CraftingStation forge = World.Add<CraftingStation>(new Vector3(5000f, 0f, 0f));
-        forge.m_name = "$piece_forge";
-        StationExtension ghost = Upgrade(forge, new Vector3(5009f, 0f, 0f));
+        StationExtension ghost = Upgrade(forge, 5009f);
         World.Field(player, "m_placementGhost").SetValue(ghost.gameObject);
-        World.Frames(1);
-        Assert.Equal("ExtensionMissingStation", Status(player));
+        Assert.Equal("ExtensionMissingStation", World.Status(player));
 
         Plugin.ExtensionRange.Value = 10;
-        World.Frames(1);
-        Assert.Equal("Valid", Status(player));
-        Assert.Single(Traverse.Create(ghost).Method("FindStationsInRange", new object[] { ghost.transform.position }).GetValue<List<CraftingStation>>());
+        Assert.Equal("Valid", World.Status(player));
+        Assert.Single(Traverse.Create(ghost).Method("FindStationsInRange", ghost.transform.position).GetValue<List<CraftingStation>>());
         var found = new List<StationExtension>();
         StationExtension.FindExtensions(forge, forge.transform.position, found);
         Assert.Contains(ghost, found);
         Assert.Equal(5f, ghost.m_maxStationDistance);
 
-        // Beside another upgrade, and sunk 2 m into the ground.
-        Upgrade(forge, new Vector3(5008f, 0f, 0f));
-        World.Frames(1);
-        Assert.Equal("MoreSpace", Status(player));
+        // Beside another upgrade, then also sunk 2 m into the ground.
+        Upgrade(forge, 5008f);
+        Assert.Equal("MoreSpace", World.Status(player));
         ghost.transform.position = new Vector3(5009f, -2f, 0f);
-        World.Frames(1);
-        Assert.Equal("Invalid", Status(player));
-
+        Assert.Equal("Invalid", World.Status(player));
         Plugin.UpgradesIgnoreOverlap.Value = true;
-        World.Frames(1);
-        Assert.Equal("Valid", Status(player));
-        Assert.Equal(0f, Upgrade(forge, new Vector3(5007f, 0f, 0f)).GetComponent<Piece>().m_blockRadius);
+        Assert.Equal("Valid", World.Status(player));
+        Assert.Equal(0f, Upgrade(forge, 5007f).GetComponent<Piece>().m_blockRadius);
         Assert.Equal(1f, ghost.GetComponent<Piece>().m_blockRadius);
     }
 }

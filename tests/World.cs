@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using FreeCamBuildAndTerrainTweaks;
 using HarmonyLib;
@@ -37,4 +38,21 @@ internal static class World
     }
 
     internal static Traverse Field(object target, string name) => Traverse.Create(target).Field(name);
+
+    /// <summary>The placement status after a frame.</summary>
+    internal static string Status(Player player)
+    {
+        Frames(1);
+        return Field(player, "m_placementStatus").GetValue().ToString();
+    }
+
+    /// <summary>Thirty pickaxe hits at (x, 0, 0), each raising the ground by delta; the height reached.</summary>
+    internal static float Dig(float x, float delta)
+    {
+        var dig = new GameObject("pickaxe dig").AddComponent<TerrainOp>();
+        dig.m_settings.m_raise = true;
+        dig.m_settings.m_raiseDelta = delta;
+        for (int i = 0; i < 30; i++) { Attack.SpawnOnHitTerrain(new Vector3(x, 0f, 0f), dig.gameObject); }
+        return Field(TerrainComp.FindTerrainCompiler(Vector3.zero), "m_levelDelta").GetValue<Dictionary<(int, int), float>>()[((int)x, 0)];
+    }
 }
