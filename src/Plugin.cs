@@ -164,5 +164,11 @@ namespace FreeCamBuildAndTerrainTweaks
             // GameCamera.UpdateCamera prefix.
             FreeCam.Tick();
         }
+
+        // Unity calls this every frame to draw the IMGUI.
+        private void OnGUI()
+        {
+            Support.Draw();
+        }
     }
 }

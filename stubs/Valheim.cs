@@ -251,21 +251,21 @@ public class WearNTear : MonoBehaviour
         return Math.Max(0f, maxSupport * (1f - verticalLoss * transform.position.y));
     }
 
+    // Per material: support at the ground, the collapse point, and the loss per meter sideways and up.
+    private static readonly float[,] Materials =
+    {
+        { 100f, 10f, 0.2f, 0.125f }, { 1000f, 100f, 1f, 0.125f }, { 1500f, 20f, 1f / 13f, 1f / 13f }, { 140f, 10f, 1f / 6f, 0.1f },
+        { 1500f, 100f, 0.5f, 1f / 7f }, { 5000f, 50f, 0.25f, 0.1f }, { 2000f, 100f, 0.3f, 0.1f }, { 500f, 10f, 0.5f, 0.25f }, { 200f, 10f, 0.15f, 0.1f },
+    };
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void GetMaterialProperties(out float maxSupport, out float minSupport, out float horizontalLoss, out float verticalLoss)
     {
-        switch (m_materialType)
-        {
-            case MaterialType.Stone: maxSupport = 1000f; minSupport = 100f; horizontalLoss = 1f; verticalLoss = 0.125f; break;
-            case MaterialType.Iron: maxSupport = 1500f; minSupport = 20f; horizontalLoss = 1f / 13f; verticalLoss = 1f / 13f; break;
-            case MaterialType.HardWood: maxSupport = 140f; minSupport = 10f; horizontalLoss = 1f / 6f; verticalLoss = 0.1f; break;
-            case MaterialType.Marble: maxSupport = 1500f; minSupport = 100f; horizontalLoss = 0.5f; verticalLoss = 1f / 7f; break;
-            case MaterialType.BlackMarble: maxSupport = 2000f; minSupport = 100f; horizontalLoss = 0.3f; verticalLoss = 0.1f; break;
-            case MaterialType.Ancient: maxSupport = 5000f; minSupport = 50f; horizontalLoss = 0.25f; verticalLoss = 0.1f; break;
-            case MaterialType.Ice: maxSupport = 500f; minSupport = 10f; horizontalLoss = 0.5f; verticalLoss = 0.25f; break;
-            case MaterialType.Timberwood: maxSupport = 200f; minSupport = 10f; horizontalLoss = 0.15f; verticalLoss = 0.1f; break;
-            default: maxSupport = 100f; minSupport = 10f; horizontalLoss = 0.2f; verticalLoss = 0.125f; break;
-        }
+        int m = (int)m_materialType;
+        maxSupport = Materials[m, 0];
+        minSupport = Materials[m, 1];
+        horizontalLoss = Materials[m, 2];
+        verticalLoss = Materials[m, 3];
     }
 }
 
