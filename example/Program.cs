@@ -1,7 +1,9 @@
-// The host's part, as the game and BepInEx do it: loads the plugin, creates the local player with the
-// hammer out and the game camera, and runs one frame per line of standard input, holding the keys
-// and buttons that the line names.
+// The host's part: loads the plugin as BepInEx does, creates the local player with the hammer out and
+// the game camera, and runs a frame per line of input, holding the keys it names. "server PORT" runs
+// a dedicated server until its input closes; "join HOST PORT" is a player on it.
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using FreeCamBuildAndTerrainTweaks;
 using UnityEngine;
 
@@ -9,7 +11,6 @@ public static class Program
 {
     public const float FrameTime = 0.1f;
 
-    /// <summary>Loads the plugin as BepInEx does, then the world around the local player.</summary>
     public static Player Start()
     {
         new GameObject("BepInEx_Manager").AddComponent<Plugin>();
@@ -24,7 +25,24 @@ public static class Program
 
     public static void Main(string[] args)
     {
+        if (args.Length == 2 && args[0] == "server")
+        {
+            new GameObject("BepInEx_Manager").AddComponent<Plugin>();
+            Console.WriteLine("server listening on port " + ZNet.StartServer(int.Parse(args[1])));
+            Task input = Task.Run(() => Console.In.ReadToEnd());
+            while (!input.IsCompleted)
+            {
+                Host.Frame(FrameTime);
+                Thread.Sleep(20);
+            }
+            return;
+        }
+
         Start();
+        if (args.Length == 3 && args[0] == "join")
+        {
+            ZNet.Connect(args[1], int.Parse(args[2]));
+        }
         string line;
         while ((line = Console.ReadLine()) != null)
         {

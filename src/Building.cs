@@ -14,11 +14,8 @@ namespace FreeCamBuildAndTerrainTweaks
         [HarmonyPatch(typeof(Player), "UpdatePlacementGhost")]
         private static class UpdatePlacementGhost_Patch
         {
-            /// <summary>
-            /// A ghost with a TerrainOp is the hoe or cultivator working the ground. For a piece not
-            /// allowed in dungeons, the rule is lifted for the call and the piece kept in __state to
-            /// put it back.
-            /// </summary>
+            // A ghost with a TerrainOp is the hoe or cultivator. A piece not allowed in dungeons is
+            // let in for the call and kept in __state to be put back.
             private static void Prefix(GameObject ___m_placementGhost, out Piece __state)
             {
                 __state = null;

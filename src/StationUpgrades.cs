@@ -96,10 +96,7 @@ namespace FreeCamBuildAndTerrainTweaks
         [HarmonyPatch(typeof(CraftingStation), "HaveBuildStationInRange")]
         private static class HaveBuildStationInRange_Patch
         {
-            /// <summary>
-            /// Every station is scaled by StationRange / 20, so one with a shorter vanilla range
-            /// keeps its proportion. The values are saved by list index.
-            /// </summary>
+            // Every station is scaled, so a shorter vanilla range keeps its proportion.
             private static void Prefix(out float[] __state)
             {
                 List<CraftingStation> all = AllStations();

@@ -16,8 +16,7 @@ namespace FreeCamBuildAndTerrainTweaks
     {
         private delegate void MaterialProperties(WearNTear piece, out float maxSupport, out float minSupport, out float horizontalLoss, out float verticalLoss);
 
-        // WearNTear.GetMaterialProperties() is private, so it is bound once through reflection, as
-        // FreeCam binds TakeInput.
+        // GetMaterialProperties is private, so it is bound once through reflection.
         private static readonly MaterialProperties GetMaterialProperties = (MaterialProperties)Delegate.CreateDelegate(
             typeof(MaterialProperties), HarmonyLib.AccessTools.Method(typeof(WearNTear), "GetMaterialProperties"));
 
@@ -49,14 +48,14 @@ namespace FreeCamBuildAndTerrainTweaks
             SupportFormat format = Plugin.SupportStyle.Value;
             string text = format == SupportFormat.Number ? number : format == SupportFormat.Percentage ? percent : number + " (" + percent + ")";
 
-            // The text's size is estimated from its length; turned, it stands upright.
+            // The size is estimated from the text's length; turned text stands upright.
             GUIStyle style = new GUIStyle(GUI.skin.label) { fontSize = Plugin.SupportFontSize.Value };
             float width = text.Length * style.fontSize * 0.6f, height = style.fontSize * 1.5f;
             SupportDirection direction = Plugin.SupportReading.Value;
             bool turned = direction != SupportDirection.Horizontal;
             float across = turned ? height : width, down = turned ? width : height;
 
-            // The health bar's centre; screen space counts up from the bottom, the GUI down from the top.
+            // Screen space counts up from the bottom, the GUI down from the top.
             Vector3 bar = Hud.instance.m_pieceHealthRoot.position;
             Vector2 centre = new Vector2(bar.x, Screen.height - bar.y);
             switch (Plugin.SupportPlacement.Value)
@@ -67,8 +66,7 @@ namespace FreeCamBuildAndTerrainTweaks
                 case SupportPosition.Right: centre.x += BarHalfWidth + across / 2f; break;
             }
 
-            // Clockwise for Vertical1, read with the head tilted right. The turn is undone after
-            // drawing so that nothing else drawn is turned.
+            // Vertical1 turns clockwise. The turn is undone so that nothing drawn later is turned.
             float angle = direction == SupportDirection.Vertical1 ? 90f : turned ? -90f : 0f;
             GUIUtility.RotateAroundPivot(angle, centre);
             GUI.Label(new Rect(centre.x - width / 2f, centre.y - height / 2f, width, height), text, style);

@@ -1,12 +1,12 @@
-// Stand-in for BepInEx, the mod loader that the game is started with, which no registry serves: the
-// plugin attributes, BaseUnityPlugin, logging, and the config file that it reads and writes in
-// BepInEx's format under BepInEx/config in the working folder.
+// Stand-in for BepInEx, the mod loader, which no registry serves: plugin attributes, logging, and the
+// config file, read and written in BepInEx's format under BepInEx/config in the working folder.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using BepInEx.Configuration;
 using BepInEx.Logging;
 using UnityEngine;
@@ -50,9 +50,10 @@ namespace BepInEx.Logging
 {
     public class ManualLogSource
     {
-        public ManualLogSource(string sourceName) { SourceName = sourceName; }
-        public string SourceName { get; }
-        public void LogInfo(object data) => Console.WriteLine($"[Info   :{SourceName}] {data}");
+        private readonly string _name;
+
+        public ManualLogSource(string sourceName) { _name = sourceName; }
+        public void LogInfo(object data) => Console.WriteLine($"[Info   :{_name}] {data}");
     }
 }
 
@@ -60,80 +61,59 @@ namespace BepInEx.Configuration
 {
     public class ConfigFile
     {
+        private readonly string _path;
+        // "Section\nKey" to the value as written; entries read but not bound are written back as read.
         private readonly Dictionary<string, string> _saved = new Dictionary<string, string>();
         private readonly List<ConfigEntryBase> _entries = new List<ConfigEntryBase>();
 
         public ConfigFile(string configPath, bool saveOnInit)
         {
-            ConfigFilePath = configPath;
+            _path = configPath;
             string section = "";
-            if (File.Exists(configPath))
+            foreach (string line in File.Exists(configPath) ? File.ReadAllLines(configPath) : new string[0])
             {
-                foreach (string line in File.ReadAllLines(configPath).Select(l => l.Trim()))
-                {
-                    int eq = line.IndexOf('=');
-                    if (line.StartsWith("[") && line.EndsWith("]")) { section = line.Substring(1, line.Length - 2); }
-                    else if (!line.StartsWith("#") && eq > 0) { _saved[section + "\n" + line.Substring(0, eq).Trim()] = line.Substring(eq + 1).Trim(); }
-                }
+                int eq = line.IndexOf('=');
+                if (line.StartsWith("[")) { section = line.Trim('[', ']'); }
+                else if (!line.StartsWith("#") && eq > 0) { _saved[section + "\n" + line.Substring(0, eq).Trim()] = line.Substring(eq + 1).Trim(); }
             }
             if (saveOnInit) { Save(); }
         }
 
-        public string ConfigFilePath { get; }
-
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
         {
-            ConfigEntryBase existing = _entries.FirstOrDefault(e => e.Section == section && e.Key == key);
-            if (existing != null) { return (ConfigEntry<T>)existing; }
-
-            var entry = new ConfigEntry<T>(this, section, key, defaultValue, configDescription ?? new ConfigDescription(""));
-            _entries.Add(entry);
-            if (_saved.TryGetValue(section + "\n" + key, out string text))
+            ConfigEntryBase entry = _entries.FirstOrDefault(e => e.Name == section + "\n" + key);
+            if (entry == null)
             {
-                entry.SetSerializedValue(text);
+                entry = new ConfigEntry<T>(defaultValue) { File = this, Name = section + "\n" + key, Description = configDescription ?? new ConfigDescription("") };
+                _entries.Add(entry);
+                if (_saved.TryGetValue(entry.Name, out string text)) { entry.SetSerializedValue(text); }
+                Save();
             }
-            Save();
-            return entry;
+            return (ConfigEntry<T>)entry;
         }
 
-        // Entries that were read from the file but not bound are written back unchanged.
         public void Save()
         {
-            foreach (ConfigEntryBase e in _entries) { _saved[e.Section + "\n" + e.Key] = e.GetSerializedValue(); }
-            var lines = new List<string>();
-            foreach (var group in _saved.Keys.Select(k => k.Split('\n')).GroupBy(k => k[0]).OrderBy(g => g.Key))
+            foreach (ConfigEntryBase e in _entries) { _saved[e.Name] = e.GetSerializedValue(); }
+            var text = new StringBuilder();
+            string section = null;
+            foreach (var pair in _saved.OrderBy(p => p.Key, StringComparer.Ordinal))
             {
-                lines.Add($"[{group.Key}]");
-                foreach (string[] k in group)
-                {
-                    ConfigEntryBase e = _entries.FirstOrDefault(x => x.Section == k[0] && x.Key == k[1]);
-                    lines.Add("");
-                    if (e != null) { lines.Add("## " + e.Description.Description); }
-                    lines.Add($"{k[1]} = {_saved[k[0] + "\n" + k[1]]}");
-                }
-                lines.Add("");
+                string[] name = pair.Key.Split('\n');
+                if (name[0] != section) { text.Append($"[{section = name[0]}]\n\n"); }
+                ConfigEntryBase e = _entries.FirstOrDefault(x => x.Name == pair.Key);
+                text.Append(e == null ? "" : "## " + e.Description.Description + "\n").Append($"{name[1]} = {pair.Value}\n\n");
             }
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(ConfigFilePath)));
-            File.WriteAllLines(ConfigFilePath, lines);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(_path)));
+            File.WriteAllText(_path, text.ToString());
         }
     }
 
     public abstract class ConfigEntryBase
     {
-        protected ConfigEntryBase(ConfigFile configFile, string section, string key, Type settingType, ConfigDescription description)
-        {
-            ConfigFile = configFile;
-            Section = section;
-            Key = key;
-            SettingType = settingType;
-            Description = description;
-        }
-
-        internal string Section { get; }
-        internal string Key { get; }
-        public ConfigFile ConfigFile { get; }
-        public Type SettingType { get; }
-        public ConfigDescription Description { get; }
+        internal ConfigFile File;
+        internal string Name;
+        public ConfigDescription Description { get; internal set; }
         public abstract object BoxedValue { get; set; }
 
         public string GetSerializedValue()
@@ -145,9 +125,10 @@ namespace BepInEx.Configuration
 
         public void SetSerializedValue(string value)
         {
-            if (SettingType == typeof(KeyboardShortcut)) { BoxedValue = KeyboardShortcut.Deserialize(value); }
-            else if (SettingType.IsEnum) { BoxedValue = Enum.Parse(SettingType, value); }
-            else { BoxedValue = Convert.ChangeType(value, SettingType, CultureInfo.InvariantCulture); }
+            Type type = BoxedValue.GetType();
+            if (type == typeof(KeyboardShortcut)) { BoxedValue = KeyboardShortcut.Deserialize(value); }
+            else if (type.IsEnum) { BoxedValue = Enum.Parse(type, value); }
+            else { BoxedValue = Convert.ChangeType(value, type, CultureInfo.InvariantCulture); }
         }
     }
 
@@ -155,11 +136,7 @@ namespace BepInEx.Configuration
     {
         private T _value;
 
-        internal ConfigEntry(ConfigFile configFile, string section, string key, T defaultValue, ConfigDescription description)
-            : base(configFile, section, key, typeof(T), description)
-        {
-            _value = defaultValue;
-        }
+        internal ConfigEntry(T defaultValue) { _value = defaultValue; }
 
         public event EventHandler SettingChanged;
 
@@ -171,7 +148,7 @@ namespace BepInEx.Configuration
                 if (Description.AcceptableValues != null) { value = (T)Description.AcceptableValues.Clamp(value); }
                 if (Equals(value, _value)) { return; }
                 _value = value;
-                ConfigFile.Save();
+                File.Save();
                 SettingChanged?.Invoke(this, EventArgs.Empty);
             }
         }
@@ -200,37 +177,23 @@ namespace BepInEx.Configuration
 
     public class AcceptableValueRange<T> : AcceptableValueBase where T : IComparable
     {
-        public AcceptableValueRange(T minValue, T maxValue)
-        {
-            MinValue = minValue;
-            MaxValue = maxValue;
-        }
+        private readonly T _min, _max;
 
-        public T MinValue { get; }
-        public T MaxValue { get; }
+        public AcceptableValueRange(T minValue, T maxValue) { _min = minValue; _max = maxValue; }
 
-        public override object Clamp(object value)
-        {
-            if (MinValue.CompareTo(value) > 0) { return MinValue; }
-            return MaxValue.CompareTo(value) < 0 ? MaxValue : value;
-        }
+        public override object Clamp(object value) => _min.CompareTo(value) > 0 ? _min : _max.CompareTo(value) < 0 ? _max : value;
     }
 
     public struct KeyboardShortcut
     {
-        public KeyboardShortcut(KeyCode mainKey, params KeyCode[] modifiers)
-        {
-            MainKey = mainKey;
-            Modifiers = modifiers ?? new KeyCode[0];
-        }
+        // The main key, then the modifiers.
+        private readonly KeyCode[] _keys;
 
-        public KeyCode MainKey { get; }
-        public IEnumerable<KeyCode> Modifiers { get; }
+        public KeyboardShortcut(KeyCode mainKey, params KeyCode[] modifiers) { _keys = new[] { mainKey }.Concat(modifiers).ToArray(); }
 
-        /// <summary>True in the frame the main key goes down while every modifier is held.</summary>
-        public bool IsDown() => Input.GetKeyDown(MainKey) && Modifiers.All(Input.GetKey);
+        public bool IsDown() => Input.GetKeyDown(_keys[0]) && _keys.Skip(1).All(Input.GetKey);
 
-        public override string ToString() => string.Join(" + ", new[] { MainKey }.Concat(Modifiers));
+        public override string ToString() => string.Join(" + ", _keys);
 
         public static KeyboardShortcut Deserialize(string str)
         {

@@ -14,7 +14,6 @@ namespace UnityEngine
     {
         public float x, y, width, height;
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-        public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
     }
 
     public class GUIStyle
@@ -42,17 +41,13 @@ namespace UnityEngine
         internal static Vector2 Pivot;
 
         public static void Label(Rect position, string text, GUIStyle style)
-        {
-            Console.WriteLine($"GUI.Label ({position.x:F0}, {position.y:F0}, {position.width:F0}, {position.height:F0}) size {style.fontSize} colour {color} turn {Turn:F0} about ({Pivot.x:F0}, {Pivot.y:F0}): {text}");
-        }
+            => Console.WriteLine($"GUI.Label ({position.x:F0}, {position.y:F0}, {position.width:F0}, {position.height:F0}) size {style.fontSize} colour {color} turn {Turn:F0} about ({Pivot.x:F0}, {Pivot.y:F0}): {text}");
     }
 
     public static class GUILayout
     {
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options)
-        {
-            Console.WriteLine($"GUILayout.Label size {style.fontSize} colour {GUI.color}: {text}");
-        }
+            => Console.WriteLine($"GUILayout.Label size {style.fontSize} colour {GUI.color}: {text}");
 
         public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption();
     }

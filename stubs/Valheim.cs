@@ -1,9 +1,9 @@
-// Stand-in for the game Valheim's own classes (assembly_valheim), which no registry serves: the
-// members that the plugin and the example use, with plain bodies that give the game's result on the
-// state they are handed, so that the plugin's patches have something to change. The world here is
-// flat ground at height 0; interiors (dungeons) sit above 3000.
+// Stand-in for the game Valheim's own classes, which no registry serves: the members that the plugin
+// and the example use, with plain bodies that give the game's result on the state they are handed.
+// The world is flat ground at height 0; interiors (dungeons) sit above 3000.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -30,13 +30,12 @@ public class Player : Character
 
     private enum PlacementStatus { Valid, Invalid, BlockedbyPlayer, NoBuildZone, MoreSpace, ExtensionMissingStation, NotInDungeon }
 
-    /// <summary>The hammer, hoe or cultivator's pieces while one is out, else null.</summary>
+    // The hammer, hoe or cultivator's pieces while one is out.
     public void SetPlaceMode(PieceTable buildPieces) => m_buildPieces = buildPieces;
     public bool InPlaceMode() => m_buildPieces != null;
     public Piece GetHoveringPiece() => InPlaceMode() ? m_hoveringPiece : null;
     public void Message(MessageHud.MessageType type, string msg) => Console.WriteLine($"[{type}] {msg}");
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private bool TakeInput() => !IsDead();
 
     private void Update()
@@ -45,7 +44,6 @@ public class Player : Character
     }
 
     // Each later check overwrites an earlier one; only Valid places.
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void UpdatePlacementGhost(bool flashGuardStone)
     {
         if (m_placementGhost == null) { return; }
@@ -69,7 +67,7 @@ public class Player : Character
     [MethodImpl(MethodImplOptions.NoInlining)]
     private bool CheckPlacementGhostVSPlayers() => Vector3.Distance(m_localPlayer.transform.position, m_placementGhost.transform.position) < 1f;
 
-    // Nothing but the ground stands in this world, so a ghost sinks as deep as it is below 0.
+    // Only the ground stands in this world.
     [MethodImpl(MethodImplOptions.NoInlining)]
     private bool TestGhostClipping(GameObject ghost, float maxPenetration) => -ghost.transform.position.y > maxPenetration;
 }
@@ -178,7 +176,7 @@ public class TerrainComp : MonoBehaviour
 {
     private static TerrainComp s_world;
 
-    // How far each vertex (by whole meters x and z) stands from the ground's original height.
+    // Each vertex's height (by whole meters x and z) from the ground's original height.
     private readonly Dictionary<(int, int), float> m_levelDelta = new Dictionary<(int, int), float>();
 
     // One terrain covers this whole world.
@@ -193,7 +191,7 @@ public class TerrainComp : MonoBehaviour
         if (modifier.m_raise) { RaiseTerrain(pos, modifier.m_raiseRadius, modifier.m_raiseDelta, false, modifier.m_raisePower); }
     }
 
-    // Only the vertex under worldPos changes here, kept within 8 m of its original height.
+    // Only the vertex under worldPos changes here.
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void RaiseTerrain(Vector3 worldPos, float radius, float delta, bool square, float power)
     {
@@ -205,12 +203,10 @@ public class TerrainComp : MonoBehaviour
 
 public class Attack
 {
-    // The pickaxe's dig, where it hit the ground: nothing inside a no-build location.
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static GameObject SpawnOnHitTerrain(Vector3 hitPoint, GameObject prefab)
     {
         if (Location.IsInsideNoBuildLocation(hitPoint)) { return null; }
-        GameObject spawned = new GameObject(prefab.name);
+        GameObject spawned = new GameObject("dig");
         spawned.transform.position = hitPoint;
         TerrainOp op = prefab.GetComponent<TerrainOp>();
         if (op != null) { TerrainComp.FindTerrainCompiler(hitPoint).DoOperation(hitPoint, op.m_settings); }
@@ -229,13 +225,7 @@ public class Location : MonoBehaviour
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static bool IsInsideNoBuildLocation(Vector3 point)
-    {
-        foreach (Location location in m_allLocations)
-        {
-            if (location.m_noBuild && Vector3.Distance(location.transform.position, point) < location.m_exteriorRadius) { return true; }
-        }
-        return false;
-    }
+        => m_allLocations.Any(l => l.m_noBuild && Vector3.Distance(l.transform.position, point) < l.m_exteriorRadius);
 }
 
 public class WearNTear : MonoBehaviour
@@ -276,19 +266,15 @@ public class StationExtension : MonoBehaviour
 
     private static readonly List<StationExtension> m_allExtensions = new List<StationExtension>();
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake() => m_allExtensions.Add(this);
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private CraftingStation FindClosestStationInRange(Vector3 point)
     {
         var stations = new List<CraftingStation>();
         CraftingStation.FindStationsInRange(m_craftingStation.m_name, point, m_maxStationDistance, stations);
-        stations.Sort((a, b) => Vector3.Distance(a.transform.position, point).CompareTo(Vector3.Distance(b.transform.position, point)));
-        return stations.Count > 0 ? stations[0] : null;
+        return stations.OrderBy(s => Vector3.Distance(s.transform.position, point)).FirstOrDefault();
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private List<CraftingStation> FindStationsInRange(Vector3 center)
     {
         var stations = new List<CraftingStation>();
@@ -296,25 +282,13 @@ public class StationExtension : MonoBehaviour
         return stations;
     }
 
-    // Each extension of that station that is within its own reach of pos.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void FindExtensions(CraftingStation station, Vector3 pos, List<StationExtension> extensions)
-    {
-        foreach (StationExtension e in m_allExtensions)
-        {
-            if (e.m_craftingStation.m_name == station.m_name && Vector3.Distance(e.transform.position, pos) < e.m_maxStationDistance) { extensions.Add(e); }
-        }
-    }
+        => extensions.AddRange(m_allExtensions.Where(e => e.m_craftingStation.m_name == station.m_name && Vector3.Distance(e.transform.position, pos) < e.m_maxStationDistance));
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool OtherExtensionInRange(float radius)
-    {
-        foreach (StationExtension e in m_allExtensions)
-        {
-            if (e != this && Vector3.Distance(e.transform.position, transform.position) < radius) { return true; }
-        }
-        return false;
-    }
+        => m_allExtensions.Any(e => e != this && Vector3.Distance(e.transform.position, transform.position) < radius);
 }
 
 public class CraftingStation : MonoBehaviour
@@ -328,19 +302,8 @@ public class CraftingStation : MonoBehaviour
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static CraftingStation HaveBuildStationInRange(string name, Vector3 point)
-    {
-        foreach (CraftingStation station in m_allStations)
-        {
-            if (station.m_name == name && Vector3.Distance(station.transform.position, point) < station.m_rangeBuild) { return station; }
-        }
-        return null;
-    }
+        => m_allStations.FirstOrDefault(s => s.m_name == name && Vector3.Distance(s.transform.position, point) < s.m_rangeBuild);
 
     public static void FindStationsInRange(string name, Vector3 point, float range, List<CraftingStation> stations)
-    {
-        foreach (CraftingStation station in m_allStations)
-        {
-            if (station.m_name == name && Vector3.Distance(station.transform.position, point) < range) { stations.Add(station); }
-        }
-    }
+        => stations.AddRange(m_allStations.Where(s => s.m_name == name && Vector3.Distance(s.transform.position, point) < range));
 }

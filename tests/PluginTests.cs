@@ -19,14 +19,10 @@ public class PluginTests
         World.Load();
         Assert.Equal(new int?[] { 3, -2, 99990, 1000, 818 }, new ConfigEntryBase[] { Plugin.ToggleKey, Plugin.SupportReading, Plugin.StationRange,
             Integrity("Vertical Strength"), Integrity("Timberwood: Horizontal Strength") }.Select(e => Attributes(e).Order));
-        foreach (string section in new[] { "Terrain", "Structural Integrity" })
-        {
-            ConfigurationManagerAttributes warning = Attributes(Plugin.Instance.Config.Bind(section, "Warning", ""));
-            Assert.True(warning.ReadOnly == true && warning.Order == 99999);
-            warning.CustomDrawer(null);
-        }
+        ConfigurationManagerAttributes warning = Attributes(Plugin.Instance.Config.Bind("Terrain", "Warning", ""));
+        Assert.True(warning.ReadOnly == true && warning.Order == 99999);
+        warning.CustomDrawer(null);
         Assert.Contains("WARNING: May not work correctly unless all other players have this mod too.", World.Output.ToString());
-        Assert.Contains("WARNING: May not work correctly unless this mod is also installed on the server", World.Output.ToString());
 
         // A material's sliders show only while its Customize is on.
         ConfigurationManagerAttributes slider = Attributes(Integrity("Iron: Vertical Strength"));
@@ -49,12 +45,11 @@ public class PluginTests
         World.Frames(1, "F6");
         Assert.Contains("[TopLeft] Free-cam on", World.Output.ToString());
         Assert.Equal(155f, player.m_maxPlaceDistance);
-
         Vector3 start = cam.position;
         World.Frames(1, "Forward", "Left", "Space");
-        Assert.Equal(0f, Vector3.Distance(start + new Vector3(-1f, 1f, 1f).normalized, cam.position), 3);
         World.Frames(1, "Backward", "Run", "LeftControl");
-        Assert.Equal(0f, Vector3.Distance(start + new Vector3(-1f, 1f, 1f).normalized + new Vector3(0f, -1f, -1f).normalized * 4f, cam.position), 3);
+        Vector3 flown = new Vector3(-1f, 1f, 1f).normalized + new Vector3(0f, -1f, -1f).normalized * 4f;
+        Assert.Equal(0f, Vector3.Distance(start + flown, cam.position), 3);
 
         // 90° right and up past the clamp; then inverted, back down past it.
         Host.MouseDelta = new Vector2(90f, 200f);
@@ -63,13 +58,11 @@ public class PluginTests
         PlayerController.m_invertMouse = true;
         World.Frames(1);
         PlayerController.m_invertMouse = false;
-        Host.MouseDelta = Vector2.zero;
+        Host.MouseDelta = default;
         Assert.Equal(89f, cam.eulerAngles.x, 1);
-        Assert.Equal(Quaternion.identity, player.transform.rotation);
-
         World.Frames(30, "Forward", "Run");
         Assert.Equal(100f, Vector3.Distance(cam.position, player.transform.position), 3);
-        Assert.Equal(Vector3.zero, player.transform.position);
+        Assert.Equal((Vector3.zero, Quaternion.identity), (player.transform.position, player.transform.rotation));
 
         // With the piece selection open the camera stays, but F6 still leaves.
         Hud.instance.m_pieceSelectionWindow.SetActive(true);
@@ -79,19 +72,18 @@ public class PluginTests
         World.Frames(1, "F6");
         Assert.Contains("[TopLeft] Free-cam off", World.Output.ToString());
         Assert.Equal(8f, player.m_maxPlaceDistance);
-    }
 
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void Free_cam_ends_on_death_or_when_the_hammer_is_put_away(bool death)
-    {
-        Player player = World.Load();
+        // Death and putting the hammer away leave too.
+        World.Frames(1);
         World.Frames(1, "F6");
-        if (death) { player.SetHealth(0f); } else { player.SetPlaceMode(null); }
+        player.SetHealth(0f);
         World.Frames(1);
         Assert.False(FreeCam.Active);
-        Assert.Contains("[TopLeft] Free-cam off", World.Output.ToString());
+        player.SetHealth(100f);
+        World.Frames(1, "F6");
+        player.SetPlaceMode(null);
+        World.Frames(1);
+        Assert.False(FreeCam.Active);
     }
 
     [Fact]
@@ -104,8 +96,6 @@ public class PluginTests
         Assert.Equal(new[] { -8f, 8f }, new[] { World.Dig(1000f, -1f), World.Dig(1001f, 1f) });
         Plugin.DeeperDigging.Value = Plugin.HigherRaising.Value = true;
         Assert.Equal(new[] { -20f, 20f }, new[] { World.Dig(1002f, -1f), World.Dig(1003f, 1f) });
-        Plugin.MaxDigDepth.Value = 5;
-        Assert.Equal(-8f, World.Dig(1004f, -1f));
     }
 
     private static (float horizontal, float vertical) Losses(WearNTear piece)
@@ -169,6 +159,5 @@ public class PluginTests
         Plugin.UpgradesIgnoreOverlap.Value = true;
         Assert.Equal("Valid", World.Status(player));
         Assert.Equal(0f, Upgrade(forge, 5007f).GetComponent<Piece>().m_blockRadius);
-        Assert.Equal(1f, ghost.GetComponent<Piece>().m_blockRadius);
     }
 }

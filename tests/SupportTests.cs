@@ -17,7 +17,7 @@ public class SupportTests
 
         Plugin.ShowSupport.Value = true;
         World.Frames(1);
-        Assert.Contains("GUI.Label (901, 615, 119, 27) size 18 colour RGBA(1.000, 1.000, 1.000, 1.000) turn 0 about (960, 628): 40/90 (44%)", World.Output.ToString());
+        Assert.Contains("GUI.Label (901, 615, 119, 27) size 18 colour RGBA(1.00, 1.00, 1.00, 1.00) turn 0 about (960, 628): 40/90 (44%)", World.Output.ToString());
         Plugin.SupportStyle.Value = SupportFormat.Number;
         Plugin.SupportPlacement.Value = SupportPosition.Right;
         Plugin.SupportReading.Value = SupportDirection.Vertical1;

@@ -6,11 +6,11 @@ using HarmonyLib;
 using UnityEngine;
 using Xunit;
 
-// The plugin's patches and the game's statics are shared by the whole process.
+// The patches and the game's statics are shared by the process.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Loads the plugin as the host does, from a fresh .cfg file, into a world of its own. Tests place
-// their objects far apart, as the game's station and location lists outlive a world.
+// Loads the plugin as the host does, from a fresh .cfg file. Objects stand far apart, as the game's
+// lists of them outlive a world.
 internal static class World
 {
     internal static readonly string ConfigPath = Path.Combine("BepInEx", "config", Plugin.PluginGUID + ".cfg");
@@ -39,14 +39,13 @@ internal static class World
 
     internal static Traverse Field(object target, string name) => Traverse.Create(target).Field(name);
 
-    /// <summary>The placement status after a frame.</summary>
     internal static string Status(Player player)
     {
         Frames(1);
         return Field(player, "m_placementStatus").GetValue().ToString();
     }
 
-    /// <summary>Thirty pickaxe hits at (x, 0, 0), each raising the ground by delta; the height reached.</summary>
+    // The height that thirty pickaxe hits at (x, 0, 0) reach.
     internal static float Dig(float x, float delta)
     {
         var dig = new GameObject("pickaxe dig").AddComponent<TerrainOp>();
