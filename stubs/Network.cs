@@ -110,7 +110,7 @@ public class ZNet : MonoBehaviour
         new Thread(() =>
         {
             var reader = new StreamReader(client.GetStream());
-            try { for (string line; (line = reader.ReadLine()) != null;) { m_received.Enqueue(() => ZRoutedRpc.instance.Receive(peer, line)); } }
+            try { for (string line; (line = reader.ReadLine()) != null;) { string call = line; m_received.Enqueue(() => ZRoutedRpc.instance.Receive(peer, call)); } }
             catch (Exception) { }
             m_peers.TryRemove(peer, out _);
         }) { IsBackground = true }.Start();

@@ -30,6 +30,6 @@ public class SyncTests
         World.Frames(1);
         Assert.Equal(-8f, World.Dig(2001f, -1f));
         server.StandardInput.Close();
-        Assert.True(server.WaitForExit(10000));
+        Assert.True(server.WaitForExit(10000) && server.ExitCode == 0);
     }
 }
