@@ -114,7 +114,7 @@ public class GameCamera : MonoBehaviour
 
 public class MessageHud : MonoBehaviour
 {
-    public enum MessageType { TopLeft = 1, Center = 2 }
+    public enum MessageType { TopLeft = 1 }
 }
 
 public class Hud : MonoBehaviour
@@ -156,7 +156,6 @@ public class Piece : MonoBehaviour
     public bool m_allowedInDungeons;
     public bool m_noClipping;
     public float m_spaceRequirement;
-    public CraftingStation m_craftingStation;
 }
 
 public class TerrainOp : MonoBehaviour
@@ -166,8 +165,6 @@ public class TerrainOp : MonoBehaviour
     public class Settings
     {
         public bool m_raise;
-        public float m_raiseRadius = 1f;
-        public float m_raisePower;
         public float m_raiseDelta;
     }
 }
@@ -188,7 +185,7 @@ public class TerrainComp : MonoBehaviour
 
     public void DoOperation(Vector3 pos, TerrainOp.Settings modifier)
     {
-        if (modifier.m_raise) { RaiseTerrain(pos, modifier.m_raiseRadius, modifier.m_raiseDelta, false, modifier.m_raisePower); }
+        if (modifier.m_raise) { RaiseTerrain(pos, 1f, modifier.m_raiseDelta, false, 0f); }
     }
 
     // Only the vertex under worldPos changes here.
