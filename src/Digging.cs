@@ -84,8 +84,7 @@ namespace FreeCamBuildAndTerrainTweaks
                         continue;
                     }
 
-                    object operand = code[i].operand;
-                    if (!(operand is float value)) { continue; }
+                    if (!(code[i].operand is float value)) { continue; }
 
                     // -8 is checked first, because the 8 branch below only matches positive 8.
                     if (value == -8f)

@@ -33,9 +33,8 @@ namespace FreeCamBuildAndTerrainTweaks
                 var settings = new MaterialSettings();
                 settings.Customize = Sync.Bind(config, Section, name + ": Customize", false,
                     "Turn on to set " + name + " separately from the global sliders. This reveals the two " + name + " sliders below it.", order);
-                var customize = settings.Customize;
-                settings.Vertical = Sync.Bind(config, Section, name + ": Vertical Strength", 100, VerticalHelp, order - 1, range, null, () => customize.Value);
-                settings.Horizontal = Sync.Bind(config, Section, name + ": Horizontal Strength", 100, HorizontalHelp, order - 2, range, null, () => customize.Value);
+                settings.Vertical = Sync.Bind(config, Section, name + ": Vertical Strength", 100, VerticalHelp, order - 1, range, null, () => settings.Customize.Value);
+                settings.Horizontal = Sync.Bind(config, Section, name + ": Horizontal Strength", 100, HorizontalHelp, order - 2, range, null, () => settings.Customize.Value);
                 Materials[mat.Key] = settings;
                 order -= 10;
             }
