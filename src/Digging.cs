@@ -87,7 +87,7 @@ namespace FreeCamBuildAndTerrainTweaks
                     if (!(code[i].operand is float value)) { continue; }
 
                     // -8 is checked first, because the 8 branch below only matches positive 8.
-                    if (value == -8f)
+                    if (value == -VanillaDepth)
                     {
                         code[i].opcode = OpCodes.Call;
                         code[i].operand = negative;
@@ -97,7 +97,7 @@ namespace FreeCamBuildAndTerrainTweaks
 
                     // An 8 at the very end has no next instruction to classify, so it is left
                     // alone.
-                    if (value != 8f || i + 1 >= code.Count)
+                    if (value != VanillaDepth || i + 1 >= code.Count)
                     {
                         continue;
                     }
